@@ -169,12 +169,18 @@ namespace X3000Moduleinstellungen
             {
 
                 _log.Logfiles_write(clsLog.enumTabellen._unbekannt, "Automatisches Programmende (ENDALL.BEW)", clsLog.enumLogModus.Normal);
+                Close();
                 return true;
             }
             else
             {
                 return false;
             }
+        }
+
+        private void MetroWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            timer?.Stop();
         }
 
         private void btnStart_Click(object sender, RoutedEventArgs e)
