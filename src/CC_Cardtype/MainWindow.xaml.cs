@@ -267,10 +267,12 @@ namespace X3000Moduleinstellungen
             catch (PsqlException ex)
             {
                 MessageBox.Show(ex.Message);
+                btnStart.IsEnabled = true;
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                btnStart.IsEnabled = true;
             }
         }
     }
