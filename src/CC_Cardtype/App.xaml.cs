@@ -4,7 +4,7 @@ using System.Windows;
 namespace X3000Moduleinstellungen
 {
     /// <summary>
-    /// Interactions logic for App.xaml
+    /// Interaction logic for App.xaml
     /// </summary>
     public partial class App : Application
     {

@@ -18,7 +18,6 @@ namespace X3000Moduleinstellungen
     {
         private clsBase _Base;
         private string sWorkingDirectory;
-        private StreamWriter sw;
         private DispatcherTimer timer;
         private clsLog log;
 
@@ -116,7 +115,7 @@ namespace X3000Moduleinstellungen
 
                     if (_Base.ErrorNumber != 0)
                     {
-                        log.Show_MessageBox(this, clsLog.enumTabellen._unbekannt, string.Empty, $"Fehler {_Base.ErrorNumber.ToString()} \nSiehe KALOG999.LOG", clsLog.MBoxButtons.OK, 3000);
+                        log.Show_MessageBox(this, clsLog.enumTabellen._unbekannt, string.Empty, $"Fehler {_Base.ErrorNumber} \nSiehe KALOG999.LOG", clsLog.MBoxButtons.OK, 3000);
                         Close();
                         return;
                     }
